@@ -6,6 +6,16 @@ using System.Text.RegularExpressions;
 
 namespace MelveRio
 {
+    /// <summary>
+    /// The kind of a file, decided by IDLogFile from its first line: unread, plain text, or an
+    /// agent trace.
+    /// </summary>
+    public enum LogType
+    {
+        LF_NOID,
+        LF_TEXT,
+        LF_RADCLNT
+    }
     public class LogLineList : List<LogLine>
     {
         public LogLineList() : base()

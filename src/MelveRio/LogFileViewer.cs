@@ -1289,6 +1289,13 @@ namespace MelveRio
         }
     }
 
+    #region "Delegates of the LogFileViewer events"
+
+    public delegate void DisplayedLineNumberChanged(int LineNumber);
+    public delegate void SelectedLineNumberChanged(int LineNumber);
+    public delegate void SectionCountChanged();
+
+    #endregion
     #region LogFileNotExistingException
 
     public class LogFileNotExistingException : Exception
