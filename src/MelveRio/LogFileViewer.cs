@@ -111,6 +111,11 @@ namespace MelveRio
                 SizeF LineSize;
                 int LineLen = 0;
 
+                // Mono does not anchor hidden controls, so the bars are put on the edges here, as
+                // the constructor places them.
+                hScroll.SetBounds(1, Height - 18, Width - 16, 17);
+                vScroll.SetBounds(Width - 18, 1, 17, Height - 16);
+
                 // Vertical scrollbar settings
                 if (_LogLineList != null)
                 {
@@ -414,8 +419,9 @@ namespace MelveRio
         /// </summary>
         private int GetLineNumberByPosition(int MouseX, int MouseY)
         {
-            var lh = Convert.ToInt32(CurrentDrawingFont.GetHeight());
-            return MouseY / (FontHeight + 1);
+            // The same row height as OnPaint draws with.
+            var lh = Convert.ToInt32(CurrentDrawingFont.GetHeight() + 1);
+            return MouseY / lh;
         }
 
         #endregion
