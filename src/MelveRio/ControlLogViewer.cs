@@ -106,6 +106,7 @@ namespace MelveRio
             if (Directory.Exists(_logDirectory))
             {
                 DirectoryInfo dir = new DirectoryInfo(_logDirectory);
+                _LogFiles.BaseDir = dir.FullName.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 foreach (string supportedType in allowedLogfiles)
                 {
                     foreach (FileInfo file in dir.GetFiles(supportedType, System.IO.SearchOption.TopDirectoryOnly))
