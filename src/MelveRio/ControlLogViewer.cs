@@ -190,7 +190,9 @@ namespace MelveRio
             TreeNode tn = null;
 
             // Section tree and text are cleared on every rebuild, so neither keeps showing a file
-            // that may have left the list.
+            // that may have left the list. Mono selects a remaining node while a tree is cleared
+            // and fires AfterSelect for it, so the selection is dropped first.
+            this.tvLogFiles.SelectedNode = null;
             this.tvLogFiles.Nodes.Clear();
 
             this.tvSections.Nodes.Clear();
@@ -311,6 +313,7 @@ namespace MelveRio
         {
             TreeNode tn = null;
 
+            this.tvSections.SelectedNode = null;
             this.tvSections.Nodes.Clear();
 
             // A null or empty section list disables both the label and the tree.

@@ -73,8 +73,10 @@ namespace RadiaLogViewer.Tests
             Assert.That(Texts(sections.Nodes[1].Nodes), Is.EqualTo(new[] { "radconct(Catalog Resolution) RC:0 (mgrhost)" }));
             Assert.That(sections.Nodes[0].BackColor, Is.EqualTo(Color.Yellow));
 
+            sections.SelectedNode = sections.Nodes[1];
             viewer.SelectFile("install.txt.bak");
             Assert.That(sections.Enabled, Is.False);
+            Assert.That(Find<LogFileViewer>(viewer, "lfvDetails").DisplayFile.Name, Is.EqualTo("install.txt.bak"));
         }
 
         private LogFileViewer Text
