@@ -477,7 +477,7 @@ namespace MelveRio
             // 400-pixel group, btnNext sits at X 378, txtSearch at 178 and btnPrev at 158. The hit
             // label fills the 153 pixels to their left.
             btnNext.Location = new Point(grpSearch.Width - 2 - btnNext.Size.Width, 8);
-            btnNext.Anchor = AnchorStyles.Right;
+            btnNext.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             btnNext.Click += btnNext_Click;
             btnNext.KeyUp += btnNext_KeyUp;
             grpSearch.Controls.Add(btnNext);
@@ -487,7 +487,7 @@ namespace MelveRio
             txtSearch.Text = "";
             txtSearch.Size = new Size(200, 20);
             txtSearch.Location = new Point(btnNext.Location.X - txtSearch.Size.Width, btnNext.Location.Y);
-            txtSearch.Anchor = AnchorStyles.Right;
+            txtSearch.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             txtSearch.TextChanged += txtSearch_TextChanged;
             txtSearch.KeyUp += txtSearch_KeyUp;
             grpSearch.Controls.Add(txtSearch);
@@ -497,7 +497,7 @@ namespace MelveRio
             btnPrev.Text = "<";
             btnPrev.Size = new Size(20, 20);
             btnPrev.Location = new Point(txtSearch.Location.X - btnPrev.Size.Width, txtSearch.Location.Y);
-            btnPrev.Anchor = AnchorStyles.Right;
+            btnPrev.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             btnPrev.Click += btnPrev_Click;
             // Both buttons share one KeyUp handler, so Ctrl+F toggles search whichever button has
             // focus.
@@ -510,7 +510,7 @@ namespace MelveRio
             lblSearchHits.Text = "";
             lblSearchHits.Size = new Size(btnPrev.Location.X - 5, 20);
             lblSearchHits.Location = new Point(1, btnNext.Location.Y);
-            lblSearchHits.Anchor = AnchorStyles.Left | AnchorStyles.Right;
+            lblSearchHits.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             grpSearch.Controls.Add(lblSearchHits);
 
             // Add Search-Panel to Control
