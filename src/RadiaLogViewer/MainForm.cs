@@ -21,6 +21,7 @@ namespace RadiaLogViewer
         private ToolStripMenuItem mnuFind;
         private ToolStripMenuItem mnuGoToEnd;
         private ToolStripMenuItem mnuTail;
+        private ToolStripMenuItem mnuTailInterval;
         private ToolStripTextBox txtTailSeconds;
         private ToolStripMenuItem mnuDragAndDrop;
         private ToolStripMenuItem mnuHelp;
@@ -142,6 +143,7 @@ namespace RadiaLogViewer
             this.mnuFind = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuGoToEnd = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuTail = new System.Windows.Forms.ToolStripMenuItem();
+            this.mnuTailInterval = new System.Windows.Forms.ToolStripMenuItem();
             this.txtTailSeconds = new System.Windows.Forms.ToolStripTextBox();
             this.mnuDragAndDrop = new System.Windows.Forms.ToolStripMenuItem();
             this.mnuHelp = new System.Windows.Forms.ToolStripMenuItem();
@@ -202,7 +204,7 @@ namespace RadiaLogViewer
             this.mnuFind,
             this.mnuGoToEnd,
             this.mnuTail,
-            this.txtTailSeconds,
+            this.mnuTailInterval,
             this.mnuDragAndDrop});
             this.mnuView.Name = "mnuView";
             this.mnuView.Text = "&View";
@@ -233,6 +235,13 @@ namespace RadiaLogViewer
             this.mnuTail.Name = "mnuTail";
             this.mnuTail.Text = "&Tail";
             this.mnuTail.CheckedChanged += new System.EventHandler(this.mnuTail_CheckedChanged);
+            // 
+            // mnuTailInterval
+            // 
+            this.mnuTailInterval.DropDownItems.AddRange(new System.Windows.Forms.ToolStripItem[] {
+            this.txtTailSeconds});
+            this.mnuTailInterval.Name = "mnuTailInterval";
+            this.mnuTailInterval.Text = "Tail &Interval (seconds)";
             // 
             // txtTailSeconds
             // 
