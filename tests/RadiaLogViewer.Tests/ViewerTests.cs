@@ -148,6 +148,7 @@ namespace RadiaLogViewer.Tests
             int top = -1;
             Text.LineNumberChange += n => top = n;
 
+            Assert.That(search.ClientRectangle.Contains(input.Bounds), Is.True);
             input.Text = "ca";
             Call(input, "OnKeyUp", new KeyEventArgs(Keys.A));
             Assert.That(hits.Text, Is.Empty);
@@ -200,6 +201,7 @@ namespace RadiaLogViewer.Tests
             host.ClientSize = new Size(935, 200);
             Text.Refresh();
             int shown = (Text.Height - 17) / RowHeight;
+            Assert.That(Text.Controls.OfType<HScrollBar>().Single().Bottom, Is.EqualTo(Text.Height - 1));
             int top = -1;
             Text.LineNumberChange += n => top = n;
 
