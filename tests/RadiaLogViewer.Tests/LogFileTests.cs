@@ -111,6 +111,7 @@ namespace RadiaLogViewer.Tests
             File.WriteAllLines(path, lines);
             LogFile lf = new LogFile(path);
             lf.ReadContent();
+            File.Delete(path);
             return lf;
         }
 

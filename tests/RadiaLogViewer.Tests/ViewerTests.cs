@@ -14,6 +14,7 @@ namespace RadiaLogViewer.Tests
     {
         private Form host;
         private ControlLogViewer viewer;
+        private string copyDir;
 
         [SetUp]
         public void Open()
@@ -29,6 +30,11 @@ namespace RadiaLogViewer.Tests
         public void Close()
         {
             host.Dispose();
+            if (copyDir != null)
+            {
+                Directory.Delete(copyDir, true);
+                copyDir = null;
+            }
         }
 
         internal static T Find<T>(Control parent, string name) where T : Control
@@ -94,12 +100,12 @@ namespace RadiaLogViewer.Tests
         /// </summary>
         private string CopyTrace()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
-            Directory.CreateDirectory(dir);
-            File.Copy(Path.Combine(LogFileTests.DataDir, "connect.log"), Path.Combine(dir, "connect.log"));
-            viewer.LogDirectory = dir;
+            copyDir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(copyDir);
+            File.Copy(Path.Combine(LogFileTests.DataDir, "connect.log"), Path.Combine(copyDir, "connect.log"));
+            viewer.LogDirectory = copyDir;
             viewer.SelectFile("connect.log");
-            return dir;
+            return copyDir;
         }
 
         [Test]
