@@ -193,15 +193,26 @@ namespace MelveRio
                         // next "]", then removes five characters starting at the first " --". If
                         // the text after the first 29 characters is "[RADSKMAN / 1234] --?  msg",
                         // the first cut gives "[RADSKMAN] --?  msg" and the second gives
-                        // "[RADSKMAN] msg".
+                        // "[RADSKMAN] msg". A line without " / " and a later "]" after the first 29
+                        // characters is returned unchanged. One without " --" after the first cut
+                        // keeps that cut, and one ending less than five characters after " --"
+                        // loses all of them.
                         if (_LogString.Length > 30 && _LogString.Contains(" / ") && _LogString.Contains("]"))
                         {
                             parseBuf = _LogString.Substring(29);
                             spaceMarker1 = parseBuf.IndexOf(" / ");
-                            spaceMarker2 = parseBuf.IndexOf("]", spaceMarker1);
+                            spaceMarker2 = spaceMarker1 < 0 ? -1 : parseBuf.IndexOf("]", spaceMarker1);
+                            if (spaceMarker2 < 0)
+                            {
+                                return _LogString;
+                            }
                             parseBuf = parseBuf.Substring(0, spaceMarker1) + parseBuf.Substring(spaceMarker2);
                             spaceMarker1 = parseBuf.IndexOf(" --");
-                            spaceMarker2 = spaceMarker1 + 5;
+                            if (spaceMarker1 < 0)
+                            {
+                                return parseBuf;
+                            }
+                            spaceMarker2 = Math.Min(spaceMarker1 + 5, parseBuf.Length);
                             return parseBuf.Substring(0, spaceMarker1) + parseBuf.Substring(spaceMarker2);
                         }
 				        else

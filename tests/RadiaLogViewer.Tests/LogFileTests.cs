@@ -35,6 +35,9 @@ namespace RadiaLogViewer.Tests
             Assert.That(lf.Content[1].SectionHeader, Is.False);
             Assert.That(lf.Content[11].GetLogLineByType(true), Is.EqualTo("00000001 [RADSKMAN] Service [Web Browser] waits for a reboot"));
             Assert.That(lf.Content[11].GetLogLineByType(false), Is.EqualTo(lf.Content[11].LogString));
+            Assert.That(new LogLine("NVD000020I [20261215 100000] 00000001 [RADSKMAN / 1234]", LogType.LF_RADCLNT).GetLogLineByType(true), Is.EqualTo("00000001 [RADSKMAN]"));
+            Assert.That(new LogLine("NVD000020I [20261215 100000] 00000001 [RADSKMAN / 1234] --", LogType.LF_RADCLNT).GetLogLineByType(true), Is.EqualTo("00000001 [RADSKMAN]"));
+            Assert.That(new LogLine("NVD000020I [20261215 / 1000] 00000001 message", LogType.LF_RADCLNT).GetLogLineByType(true), Is.EqualTo("NVD000020I [20261215 / 1000] 00000001 message"));
         }
 
         [Test]
