@@ -396,10 +396,11 @@ namespace MelveRio
                                         {
                                             section.End = j;
                                             // The return code is the text from after "----- rc =
-                                            // [" to the next "]".
+                                            // [" to the next "]", or to the line's end without one.
                                             int rcStart = _LogLineList[j].LogString.IndexOf("----- rc = [") + 12;
                                             int rcEnd = _LogLineList[j].LogString.IndexOf("]", rcStart);
-                                            section.RC = _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
+                                            section.RC = rcEnd < 0 ? _LogLineList[j].LogString.Substring(rcStart)
+                                                : _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
                                             break;
                                         }
                                         continue;
@@ -517,13 +518,14 @@ namespace MelveRio
                                 {
                                     // Any line carrying " / <pid>" and "  RADSKMAN Exit code ["
                                     // closes the run. That marker is 22 characters long, so RC is
-                                    // the text from its end to the next "]".
+                                    // the text from its end to the next "]", or to the line's end.
                                     if (_LogLineList[j].LogString.Contains(" / " + pid) && _LogLineList[j].LogString.Contains("  RADSKMAN Exit code ["))
                                     {
                                         section.End = j;
                                         int rcStart = _LogLineList[j].LogString.IndexOf("  RADSKMAN Exit code [") + 22;
                                         int rcEnd = _LogLineList[j].LogString.IndexOf("]", rcStart);
-                                        section.RC = _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
+                                        section.RC = rcEnd < 0 ? _LogLineList[j].LogString.Substring(rcStart)
+                                            : _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
                                         break; // break out of this section
                                     }
                                     else if (section.CmdLine.Length == 0 && _LogLineList[j].LogString.Contains("CMD LINE ="))
@@ -556,7 +558,8 @@ namespace MelveRio
                                         // 29 is the length of "  RADSVMAN Terminating rc = [".
                                         int rcStart = _LogLineList[j].LogString.IndexOf("  RADSVMAN Terminating rc = [") + 29;
                                         int rcEnd = _LogLineList[j].LogString.IndexOf("]", rcStart);
-                                        section.RC = _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
+                                        section.RC = rcEnd < 0 ? _LogLineList[j].LogString.Substring(rcStart)
+                                            : _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
                                         break; // break out of this section
                                     }
                                     else if (section.CmdLine.Length == 0 && _LogLineList[j].LogString.Contains("Command line for RADSVMAN is ["))
@@ -598,7 +601,8 @@ namespace MelveRio
                                         section.End = j;
                                         int rcStart = _LogLineList[j].LogString.IndexOf("  RADSKMAN Exit code [") + 22;
                                         int rcEnd = _LogLineList[j].LogString.IndexOf("]", rcStart);
-                                        section.RC = _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
+                                        section.RC = rcEnd < 0 ? _LogLineList[j].LogString.Substring(rcStart)
+                                            : _LogLineList[j].LogString.Substring(rcStart, rcEnd - rcStart);
                                         break; // break out of this section
                                     }
                                     else if (section.CmdLine.Length == 0 && _LogLineList[j].LogString.Contains("CMD LINE ="))

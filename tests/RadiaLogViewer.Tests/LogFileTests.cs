@@ -137,6 +137,9 @@ namespace RadiaLogViewer.Tests
             Assert.That(sections.Select(s => s.Type), Is.EqualTo(new[] { "radskman", "radstgrq" }));
             Assert.That(sections[0].SubSections.Select(s => s.Type), Is.EqualTo(new[] { "radconct" }));
             Assert.That(sections[0].SubSections[0].SubSections.Select(s => s.Type + ":" + s.Start + "-" + s.End), Is.EqualTo(new[] { "radpinit:2-3" }));
+
+            sections = WriteAndRead(Header(1, "radskman", "BEGIN"), Header(1, "radskman", "END").TrimEnd(']')).Sections;
+            Assert.That(sections.Single().RC, Is.EqualTo("0"));
         }
     }
 }
