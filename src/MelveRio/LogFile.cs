@@ -278,8 +278,11 @@ namespace MelveRio
 		/// </summary>
 		private void OpenNewObject(string Path)
         {
-	        // Content is null until the file is read again; Sections is left as it was.
+	        // Content is null until the file is read again; the previous file's sections and type
+	        // are dropped.
 	        _LogLineList = null;
+	        _LogFileSections = new LogFileSectionList();
+	        _LogFileType = LogType.LF_NOID;
 	        _LogFileObject = new System.IO.FileInfo(Path);
 	        if (!_LogFileObject.Exists)
 	        {
@@ -288,8 +291,7 @@ namespace MelveRio
 		        _LogFileObject = null;
 				throw new LogFileNotExistingException();
             }
-	        // Files of two bytes or less are not identified and keep whatever _LogFileType was set
-	        // before.
+	        // Files of two bytes or less are not identified and stay LF_NOID.
 	        if (_LogFileObject.Length > 2)
 	        {
 		        IDLogFile();
@@ -652,7 +654,7 @@ namespace MelveRio
                             _LogLineList.Add(new LogLine(sr.ReadLine(), _LogFileType));
                         }
                         // Only traces are parsed. For other types Sections keeps its previous
-                        // value, which is an empty list for a new LogFile.
+                        // value, which is an empty list for a newly opened file.
                         if (_LogFileType == LogType.LF_RADCLNT)
                         {
                             Parse();
@@ -728,8 +730,8 @@ namespace MelveRio
             }
             set
             {
-                // Reopens and re-identifies without reading. Content is null until ReadContent or
-                // RefreshLogFile, and Sections still holds the previous file's sections.
+                // Reopens and re-identifies without reading. Content is null and Sections empty
+                // until ReadContent or RefreshLogFile.
                 OpenNewObject(value);
             }
         }
