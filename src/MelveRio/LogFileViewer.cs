@@ -250,8 +250,11 @@ namespace MelveRio
                 StartLine = vScroll.Value;
 
             StartLine--;
+            // A mark below the last line starts the search at the last line.
+            if (StartLine >= _LogLineList.Count)
+                StartLine = _LogLineList.Count - 1;
 
-            for (var i = StartLine; i > 0; i--)
+            for (var i = StartLine; i >= 0; i--)
             {
                 if (_LogLineList[i].LogString.ToLower().Contains(searchMe.ToLower()))
                 {
@@ -381,6 +384,11 @@ namespace MelveRio
             var MySB = new System.Text.StringBuilder();
             var tmpEnd = End;
 
+            // With no file loaded there is nothing to copy.
+            if (_LogLineList == null)
+            {
+                return;
+            }
             // An End past the last line is clamped to the last line.
             if (tmpEnd >= _LogLineList.Count)
             {
@@ -643,6 +651,11 @@ namespace MelveRio
             var fH = Convert.ToInt32(CurrentDrawingFont.Height + 1);
             var drawSpace = GetDrawSpace(fH);
 
+            // With no file loaded there is nothing to scroll.
+            if (_LogLineList == null)
+            {
+                return;
+            }
             if (_LogLineList.Count - drawSpace > 0)
             {
                 vScroll.Value = _LogLineList.Count - drawSpace;

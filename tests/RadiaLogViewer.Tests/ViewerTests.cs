@@ -169,15 +169,26 @@ namespace RadiaLogViewer.Tests
             Assert.That(top, Is.EqualTo(8));
             search.Controls.OfType<Button>().Single(b => b.Text == "<").PerformClick();
             Assert.That(top, Is.EqualTo(3));
+
+            Call(Text, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 30 * RowHeight + RowHeight / 2, 0));
+            search.Controls.OfType<Button>().Single(b => b.Text == "<").PerformClick();
+            Assert.That(top, Is.EqualTo(17));
+            input.Text = "BEGIN C:\\Agent\\radskman";
+            search.Controls.OfType<Button>().Single(b => b.Text == "<").PerformClick();
+            Assert.That(top, Is.EqualTo(0));
         }
 
         [Test]
         public void CopyMenuCopiesTheLineOrAnEnclosingSection()
         {
+            FieldInfo copyMenu = typeof(LogFileViewer).GetField("CopyMenu", BindingFlags.Instance | BindingFlags.NonPublic);
+            Call(Text, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 4 * RowHeight + RowHeight / 2, 0));
+            Assert.DoesNotThrow(((ContextMenu)copyMenu.GetValue(Text)).MenuItems[0].PerformClick);
+
             viewer.SelectFile("connect.log");
 
             Call(Text, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 50, 4 * RowHeight + RowHeight / 2, 0));
-            ContextMenu menu = (ContextMenu)typeof(LogFileViewer).GetField("CopyMenu", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Text);
+            ContextMenu menu = (ContextMenu)copyMenu.GetValue(Text);
 
             Assert.That(menu.MenuItems.Cast<MenuItem>().Select(m => m.Text), Is.EqualTo(new[] { "Copy this line", "Copy section \"radconct\"", "Copy section \"radskman\"" }));
             menu.MenuItems[1].PerformClick();
@@ -289,6 +300,7 @@ namespace RadiaLogViewer.Tests
             File.WriteAllText(Path.Combine(dir, "later.log"), "text\r\n");
             viewer.RefreshDirectory();
             Assert.That(Texts(Find<TreeView>(viewer, "tvLogFiles").Nodes), Is.EqualTo(new[] { "connect.log", "later.log" }));
+            Assert.DoesNotThrow(viewer.ScrollToBottom);
             Assert.That(viewer.GetVersion(), Is.EqualTo("1.0.0.0"));
         }
 
