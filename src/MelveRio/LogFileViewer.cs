@@ -920,15 +920,17 @@ namespace MelveRio
             if (NewMarkedLog.SectionHeader && NewMarkedLog.LogString.Contains("- rc = ["))
             {
                 // 8 is the length of "- rc = [", so the text starts right after the bracket and is
-                // cut at the next "]". For example, "- rc = [12]" gives "12".
+                // cut at the next "]", if any. For example, "- rc = [12]" gives "12".
                 rcCode = NewMarkedLog.LogString.Substring(NewMarkedLog.LogString.IndexOf("- rc = [") + 8);
-                rcCode = rcCode.Substring(0, rcCode.IndexOf("]"));
+                if (rcCode.Contains("]"))
+                    rcCode = rcCode.Substring(0, rcCode.IndexOf("]"));
             }
             else if (NewMarkedLog.SectionHeader && NewMarkedLog.LogString.Contains("RADSKMAN Exit code ["))
             {
                 // 20 is the length of "RADSKMAN Exit code [".
                 rcCode = NewMarkedLog.LogString.Substring(NewMarkedLog.LogString.IndexOf("RADSKMAN Exit code [") + 20);
-                rcCode = rcCode.Substring(0, rcCode.IndexOf("]"));
+                if (rcCode.Contains("]"))
+                    rcCode = rcCode.Substring(0, rcCode.IndexOf("]"));
             }
 
             // Text that is not a number counts as 0, which hides the button.

@@ -199,7 +199,9 @@ namespace RadiaLogViewer.Tests
         [Test]
         public void HoveringANonZeroReturnCodeShowsItsText()
         {
-            viewer.SelectFile("connect.log");
+            File.AppendAllText(Path.Combine(CopyTrace(), "connect.log"),
+                "NVD000010I [20261215 100000] 00000001 [RADSKMAN / 1234] --I  -------- [Pid=1234] ----- END C:\\Agent\\radskman.exe ----- rc = [859\r\n");
+            viewer.UpdateCurrentSelectedLog();
             Button rcButton = Find<Button>(Text, "RCCodeButton");
             ToolTip tip = (ToolTip)typeof(LogFileViewer).GetField("RCToolTip", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Text);
 
@@ -209,6 +211,9 @@ namespace RadiaLogViewer.Tests
 
             Call(Text, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 50, 7 * RowHeight + 2, 0));
             Assert.That(rcButton.Visible, Is.False);
+
+            Call(Text, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, 50, 23 * RowHeight + 2, 0));
+            Assert.That(rcButton.Visible, Is.True);
         }
 
         [Test]
