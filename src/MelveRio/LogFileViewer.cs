@@ -639,7 +639,7 @@ namespace MelveRio
                 var tmpVal = _TailSupport;
                 _TailSupport = value;
 
-                if (tmpVal == false & !TailWaiter.IsBusy && DisplayFile != null)
+                if (tmpVal == false && value && !TailWaiter.IsBusy && DisplayFile != null)
                 {
                     TailWaiter.RunWorkerAsync();
                 }
@@ -1232,17 +1232,22 @@ namespace MelveRio
 
         private void TailWaiter_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // The count is taken before the refresh, so listeners hear of a change only when
-            // sections were added or removed.
-            var numSections = _LogFile.Sections.Count;
-
-            DoTail();
-
-            if (numSections != _LogFile.Sections.Count)
+            // With no file shown nothing is refreshed, but the wait goes on, so a file shown
+            // later is tailed.
+            if (_LogFile != null)
             {
-                if (SectionCountChange != null)
+                // The count is taken before the refresh, so listeners hear of a change only when
+                // sections were added or removed.
+                var numSections = _LogFile.Sections.Count;
+
+                DoTail();
+
+                if (numSections != _LogFile.Sections.Count)
                 {
-                    SectionCountChange();
+                    if (SectionCountChange != null)
+                    {
+                        SectionCountChange();
+                    }
                 }
             }
 

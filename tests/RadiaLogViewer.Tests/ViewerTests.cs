@@ -254,10 +254,25 @@ namespace RadiaLogViewer.Tests
             {
                 Application.DoEvents();
             }
-            viewer.Tail = false;
-
             Assert.That(sections.Nodes.Count, Is.EqualTo(3));
             Assert.That(Text.DisplayFile.Content.Count, Is.EqualTo(25));
+
+            // A wait that ends with no file shown keeps tail going for the next file.
+            viewer.RefreshDirectory();
+            until = DateTime.Now.AddSeconds(1.5);
+            while (DateTime.Now < until)
+            {
+                Application.DoEvents();
+            }
+            viewer.SelectFile("connect.log");
+            File.AppendAllText(Path.Combine(dir, "connect.log"), "one more line\r\n");
+            until = DateTime.Now.AddSeconds(10);
+            while (Text.DisplayFile.Content.Count < 26 && DateTime.Now < until)
+            {
+                Application.DoEvents();
+            }
+            viewer.Tail = false;
+            Assert.That(Text.DisplayFile.Content.Count, Is.EqualTo(26));
         }
 
         [Test]
