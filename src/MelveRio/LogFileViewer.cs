@@ -358,6 +358,8 @@ namespace MelveRio
             TreeNode ParentTreeNode = null;
             LogFileSection ParentSection;
 
+            if (CopyMenu != null)
+                CopyMenu.Dispose();
             CopyMenu = new ContextMenu();
             TempMenuItem = new MenuItem("Copy this line");
             TempMenuItem.Tag = new CopyArgs(MarkedLine, MarkedLine);
@@ -1194,20 +1196,24 @@ namespace MelveRio
 
                                     var markForeColour = new SolidBrush(Color.Green);
                                     g.FillRectangle(markForeColour, srcRect);
+                                    markForeColour.Dispose();
                                 }
                             }
                         }
 
                         mfRect = new RectangleF(Pos_X, Pos_Y, Width, f.Height);
                         g.DrawString(lineString, f, PaintColor, mfRect.Location);
+                        PaintColor.Dispose();
+                        BackColor.Dispose();
                     }
                 }
             }
             // Paints over the corner square where the two scrollbars meet.
             backGround = new RectangleF(Width - 15, Height - 15, 15, 15);
-            g.FillRectangle(new SolidBrush(Color.White), backGround);
+            g.FillRectangle(Brushes.White, backGround);
             var border = new Rectangle(0, 0, Size.Width - 1, Size.Height - 1);
             g.DrawRectangle(BorderPen, border);
+            BorderPen.Dispose();
         }
         #endregion
         
