@@ -40,7 +40,7 @@ namespace MelveRio
             lfvDetails.SectionCountChange += new SectionCountChanged(lfvDetails_SectionCountChange);            
         }
 
-        public bool ShotView
+        public bool ShortView
         {
             get { return this.lfvDetails.ShortView; }
             set { this.lfvDetails.ShortView = value; }

@@ -86,7 +86,7 @@ namespace RadiaLogViewer
 
         private void mnuShortView_CheckedChanged(object sender, EventArgs e)
         {
-            this.logViewer.ShotView = this.mnuShortView.Checked;
+            this.logViewer.ShortView = this.mnuShortView.Checked;
         }
 
         private void mnuFind_Click(object sender, EventArgs e)
