@@ -126,11 +126,11 @@ namespace MelveRio
 
                     if (vScroll.Maximum < ShownLines) // Nothing to scroll
                     {
-                        { if (vScroll.Visible) vScroll.Visible = false; }
+                        if (vScroll.Visible) vScroll.Visible = false;
                     }
                     else // Enough to scroll
                     {
-                        { if (!vScroll.Visible) vScroll.Visible = true; }
+                        if (!vScroll.Visible) vScroll.Visible = true;
                     }
                     // One page step scrolls by one screen of rows.
                     vScroll.LargeChange = ShownLines;
@@ -204,9 +204,7 @@ namespace MelveRio
                 }
                 if (vScroll.Visible)
                 {
-                    {
-                        SearchSize.Width = SearchSize.Width - vScroll.Width;
-                    }
+                    SearchSize.Width = SearchSize.Width - vScroll.Width;
                 }
                 grpSearch.Size = SearchSize;
                 grpSearch.Location = SearchPnt;
@@ -1154,7 +1152,7 @@ namespace MelveRio
                     if (vScroll.Value + i < _LogLineList.Count)
                     {
                         // Horizontal scrolling shifts every row left by hScroll.Value pixels.
-                        var Pos_X = (0) - (hScroll.Value);
+                        var Pos_X = -hScroll.Value;
                         var Pos_Y = FontHeight * i;
                         lineString = _LogLineList[vScroll.Value + i].GetLogLineByType(!_LongView);
                         if (vScroll.Value + i == MarkedLine)
