@@ -648,7 +648,7 @@ namespace MelveRio
 
         public void ScrollToBottom()
         {
-            var fH = Convert.ToInt32(CurrentDrawingFont.Height + 1);
+            var fH = CurrentDrawingFont.Height + 1;
             var drawSpace = GetDrawSpace(fH);
 
             // With no file loaded there is nothing to scroll.
@@ -1168,7 +1168,7 @@ namespace MelveRio
                             BackColor = new SolidBrush(_LogLineList[vScroll.Value + i].BackColor);
                         }
                         // Draw Background
-                        g.FillRectangle(BackColor, 0, Pos_Y, Convert.ToSingle(Width), Convert.ToSingle(f.Height));
+                        g.FillRectangle(BackColor, 0, Pos_Y, Width, f.Height);
 
                         // search-string mark
                         if (SearchVisible && txtSearch.Text.Length > 2)
@@ -1189,7 +1189,7 @@ namespace MelveRio
                                     // The box width is the width of the text through the hit minus
                                     // the width of the text before it. For example, 80 pixels
                                     // through and 50 pixels before gives a 30-pixel box.
-                                    var srcRect = new Rectangle(Convert.ToInt32(Pos_X + leftStringSize.Width - 1), Convert.ToInt32(Pos_Y),
+                                    var srcRect = new Rectangle(Convert.ToInt32(Pos_X + leftStringSize.Width - 1), Pos_Y,
                                         Convert.ToInt32(cutStringSize.Width - leftStringSize.Width), f.Height);
 
                                     var markForeColour = new SolidBrush(Color.Green);
