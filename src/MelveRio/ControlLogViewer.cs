@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
 using System.Reflection;
-using MelveRio;
 
 
 namespace MelveRio
@@ -811,12 +810,12 @@ namespace MelveRio
 
             LogFileSection lfs = (LogFileSection)mi.Tag;
 
-            LogFileSection tmpSec = lfs.SubSections.getFirstSectionByIntention("Catalog Resolution");
-            if (tmpSec != null)
+            LogFileSection catalogResolution = lfs.SubSections.getFirstSectionByIntention("Catalog Resolution");
+            if (catalogResolution != null)
             {
                 // When the first Catalog Resolution subsection exited with 812, no catalog dialog
                 // is opened.
-                if (tmpSec.ExitStatus.Equals("812"))
+                if (catalogResolution.ExitStatus.Equals("812"))
                 {                    
                     MessageBox.Show("Catalog Refresh returned 812 (No Config Change). There will be no catalog in this connect", "Nothing To Show");
                     return;
@@ -842,10 +841,10 @@ namespace MelveRio
 
             LogFileSection lfs = (LogFileSection)mi.Tag;
 
-            LogFileSection tmpSec = lfs.SubSections.getFirstSectionByIntention("Catalog Resolution");
-            if (tmpSec != null)
+            LogFileSection catalogResolution = lfs.SubSections.getFirstSectionByIntention("Catalog Resolution");
+            if (catalogResolution != null)
             {
-                if (tmpSec.ExitStatus.Equals("812"))
+                if (catalogResolution.ExitStatus.Equals("812"))
                 {
                     MessageBox.Show("Catalog Refresh returned 812 (No Config Change). There will be no catalog in this connect", "Nothing To Show");
                     return;

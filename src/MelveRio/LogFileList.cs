@@ -14,11 +14,11 @@ namespace MelveRio
             retList = new LogFileList();
             retList.BaseDir = logDirectory;
             /* Populate the directory object with the files built into the log file list object */
-            DirectoryInfo Dir1 = new DirectoryInfo(logDirectory);
+            DirectoryInfo directory = new DirectoryInfo(logDirectory);
             // Takes every file in the top folder only, whatever its extension. Each file is
             // identified but not read. A file that disappears after listing makes LogFile throw
             // LogFileNotExistingException out of this method.
-            foreach (FileInfo curInfo in Dir1.GetFiles("*.*", SearchOption.TopDirectoryOnly))
+            foreach (FileInfo curInfo in directory.GetFiles("*.*", SearchOption.TopDirectoryOnly))
             {
                 curLgObject = new LogFile(curInfo.FullName);
                 retList.Add(curLgObject);

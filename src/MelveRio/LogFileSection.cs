@@ -143,7 +143,7 @@ namespace MelveRio
             }
             get
             {
-                return (_Intent).Trim();
+                return _Intent.Trim();
             }
         }
         public string InternalExitCode
@@ -176,7 +176,7 @@ namespace MelveRio
             }
             get
             {
-                return (_Args).Trim();
+                return _Args.Trim();
             }
         }
         /// <summary>

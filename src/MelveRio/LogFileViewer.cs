@@ -382,7 +382,6 @@ namespace MelveRio
         private void CopyToClipboard(int Start, int End)
         {
             var MySB = new System.Text.StringBuilder();
-            var tmpEnd = End;
 
             // With no file loaded there is nothing to copy.
             if (_LogLineList == null)
@@ -390,12 +389,12 @@ namespace MelveRio
                 return;
             }
             // An End past the last line is clamped to the last line.
-            if (tmpEnd >= _LogLineList.Count)
+            if (End >= _LogLineList.Count)
             {
-                tmpEnd = _LogLineList.Count - 1;
+                End = _LogLineList.Count - 1;
             }
 
-            for (var i = Start; i <= tmpEnd; i++)
+            for (var i = Start; i <= End; i++)
             {
                 // AppendLine also leaves a line break after the last copied line.
                 MySB.AppendLine(_LogLineList[i].LogString);
@@ -636,10 +635,10 @@ namespace MelveRio
             }
             set
             {
-                var tmpVal = _TailSupport;
+                var wasTailing = _TailSupport;
                 _TailSupport = value;
 
-                if (tmpVal == false && value && !TailWaiter.IsBusy && DisplayFile != null)
+                if (wasTailing == false && value && !TailWaiter.IsBusy && DisplayFile != null)
                 {
                     TailWaiter.RunWorkerAsync();
                 }
