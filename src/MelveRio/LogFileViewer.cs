@@ -887,8 +887,8 @@ namespace MelveRio
         /// </summary>
         private void LogFileViewer_MouseMove(object sender, MouseEventArgs e)
         {
-            int NewMarkedLine;
-            LogLine NewMarkedLog;
+            int HoveredLine;
+            LogLine HoveredLog;
 
             if (e == null)
             {
@@ -901,33 +901,33 @@ namespace MelveRio
             MousePos.X = e.X;
             MousePos.Y = e.Y;
 
-            NewMarkedLine = vScroll.Value + GetLineNumberByPosition(e.X, e.Y);
+            HoveredLine = vScroll.Value + GetLineNumberByPosition(e.X, e.Y);
 
             if (_LogLineList == null)
             {
                 return;
             }
 
-            if (NewMarkedLine >= _LogLineList.Count)
+            if (HoveredLine >= _LogLineList.Count)
             {
                 return;
             }
 
-            NewMarkedLog = _LogLineList[NewMarkedLine];
+            HoveredLog = _LogLineList[HoveredLine];
 
             // RC-Code extractor
-            if (NewMarkedLog.SectionHeader && NewMarkedLog.LogString.Contains("- rc = ["))
+            if (HoveredLog.SectionHeader && HoveredLog.LogString.Contains("- rc = ["))
             {
                 // 8 is the length of "- rc = [", so the text starts right after the bracket and is
                 // cut at the next "]", if any. For example, "- rc = [12]" gives "12".
-                rcCode = NewMarkedLog.LogString.Substring(NewMarkedLog.LogString.IndexOf("- rc = [") + 8);
+                rcCode = HoveredLog.LogString.Substring(HoveredLog.LogString.IndexOf("- rc = [") + 8);
                 if (rcCode.Contains("]"))
                     rcCode = rcCode.Substring(0, rcCode.IndexOf("]"));
             }
-            else if (NewMarkedLog.SectionHeader && NewMarkedLog.LogString.Contains("RADSKMAN Exit code ["))
+            else if (HoveredLog.SectionHeader && HoveredLog.LogString.Contains("RADSKMAN Exit code ["))
             {
                 // 20 is the length of "RADSKMAN Exit code [".
-                rcCode = NewMarkedLog.LogString.Substring(NewMarkedLog.LogString.IndexOf("RADSKMAN Exit code [") + 20);
+                rcCode = HoveredLog.LogString.Substring(HoveredLog.LogString.IndexOf("RADSKMAN Exit code [") + 20);
                 if (rcCode.Contains("]"))
                     rcCode = rcCode.Substring(0, rcCode.IndexOf("]"));
             }
@@ -963,12 +963,12 @@ namespace MelveRio
                     RCToolTip.SetToolTip(RCCodeButton, rc + " - " + rcMessage);
 
                     // Show Button
-                    var er = GetLineNumberByPosition(e.X, e.Y);
+                    var row = GetLineNumberByPosition(e.X, e.Y);
                     var charH = Convert.ToInt32(CurrentDrawingFont.GetHeight() + 1);
 
                     // Places the 24-pixel button just left of the cursor on the hovered row, but
                     // not past the left edge.
-                    var pos = new Point(e.X - 24, (er * charH));
+                    var pos = new Point(e.X - 24, (row * charH));
                     if (pos.X < 0)
                     {
                         pos.X = 0;
