@@ -130,6 +130,18 @@ namespace RadiaLogViewer
             MessageBox.Show(this, "Log viewer for agent trace logs\nVersion " + this.logViewer.GetVersion(), "About");
         }
 
+        /// <summary>
+        /// Disposing the form does not reach the tail box in its drop-down, and a box left to the
+        /// finalizer measures itself with a font that is already gone, so it is disposed here.
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                this.txtTailSeconds.Dispose();
+
+            base.Dispose(disposing);
+        }
+
         private void InitializeComponent()
         {
             this.mnuMain = new System.Windows.Forms.MenuStrip();

@@ -331,12 +331,16 @@ namespace RadiaLogViewer.Tests
             {
                 Assert.That(Texts(Find<TreeView>(form, "tvLogFiles").Nodes), Is.EqualTo(new[] { "connect.log", "install.txt.bak" }));
             }
+            ToolStripItem tailBox;
             using (MainForm form = new MainForm(new[] { Path.Combine(LogFileTests.DataDir, "connect.log") }))
             {
                 form.Show();
                 Assert.That(Find<TreeView>(form, "tvLogFiles").SelectedNode.Text, Is.EqualTo("connect.log"));
                 Assert.That(Find<TreeView>(form, "tvSections").Nodes.Count, Is.EqualTo(2));
+                ToolStripMenuItem view = (ToolStripMenuItem)form.MainMenuStrip.Items["mnuView"];
+                tailBox = ((ToolStripMenuItem)view.DropDownItems["mnuTailInterval"]).DropDownItems["txtTailSeconds"];
             }
+            Assert.That(tailBox.IsDisposed, Is.True);
         }
 
         [Test]
